@@ -100,6 +100,12 @@ namespace WebKit {
 			} 
 		}
 
+		// GLib can't find this type from its native name, so a GLib.Value holding one is mapped here.
+		static UserStyleSheet ()
+		{
+			GLib.GType.Register (GType, typeof (UserStyleSheet));
+		}
+
 		[UnmanagedFunctionPointer (CallingConvention.Cdecl)]
 		delegate IntPtr d_webkit_user_style_sheet_get_type ();
 
