@@ -1,7 +1,8 @@
 namespace WebKit {
 
 	/// <summary>
-	/// Names the native libraries that the GType getters and native calls are bound to.
+	/// Names the native library that the GType getters and constructors load: the soname that
+	/// WebKitNavigationActionMethods binds as well.
 	/// </summary>
 	internal static class Library {
 		public const string Webkit = "libwebkit2gtk-4.0.so.37";
