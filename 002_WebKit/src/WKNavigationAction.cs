@@ -54,6 +54,7 @@ namespace WebKit {
         /// </summary>
         public void Dispose() {
             if (Request != IntPtr.Zero) {
+                Marshal.FreeHGlobal(WKURIRequest.PtrToStruct(Request).Uri);
                 WKURIRequest.FreePtr(Request);
                 Request = IntPtr.Zero;
             }

@@ -23,6 +23,12 @@ public class WebKitTests
     [DllImport("libgobject-2.0.so.0")]
     static extern void g_signal_emit_by_name(IntPtr instance, string signal, IntPtr message, out bool handled);
 
+    [StructLayout(LayoutKind.Sequential)]
+    struct MallInfo { public nuint Arena, Ordblks, Smblks, Hblks, Hblkhd, Usmblks, Fsmblks, Uordblks, Fordblks, Keepcost; }
+
+    [DllImport("libc.so.6")]
+    static extern MallInfo mallinfo2();
+
     static WebKitTests() => Gtk.Application.Init();
 
     static void RunUntil(Func<bool> done)
@@ -125,6 +131,11 @@ public class WebKitTests
         copy.Dispose();
         Assert.Equal(IntPtr.Zero, copy.Request);
         copy.Dispose();
+        // Disposing a copy frees its URI string too: 100000 copies leave no megabytes in use.
+        long inUse = (long)mallinfo2().Uordblks;
+        for (int i = 0; i < 100000; i++)
+            WKNavigationAction.CreateManagedCopy(source).Dispose();
+        Assert.True((long)mallinfo2().Uordblks - inUse < 1000000);
 
         IntPtr bare = new WKNavigationAction { NavigationType = WebKitNavigationType.Other }.StructToPtr();
         Assert.Equal(IntPtr.Zero, WKNavigationAction.CreateManagedCopy(bare).Request);
