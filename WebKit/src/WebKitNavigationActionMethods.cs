@@ -1,42 +1,41 @@
 using System;
 using System.Runtime.InteropServices;
-using GLib;
 
 namespace WebKit {
     public static class WebKitNavigationActionMethods {
         /// <summary>
-        /// Every import binds to this exact library soname with Cdecl. Loading fails on systems
-        /// that ship only a different soname.
+        /// Every import binds to the exact library soname in Library.Webkit with Cdecl.
+        /// Loading fails on systems that ship only a different soname.
         /// </summary>
-        [DllImport("libwebkit2gtk-4.0.so.37", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(Library.Webkit, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr webkit_navigation_action_copy(IntPtr navigation);
 
         /// <summary>
         /// Only pass a pointer obtained from webkit_navigation_action_copy.
         /// </summary>
-        [DllImport("libwebkit2gtk-4.0.so.37", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(Library.Webkit, CallingConvention = CallingConvention.Cdecl)]
         public static extern void webkit_navigation_action_free(IntPtr navigation);
 
-        [DllImport("libwebkit2gtk-4.0.so.37", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(Library.Webkit, CallingConvention = CallingConvention.Cdecl)]
         public static extern WebKitNavigationType webkit_navigation_action_get_navigation_type(IntPtr navigation);
 
-        [DllImport("libwebkit2gtk-4.0.so.37", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(Library.Webkit, CallingConvention = CallingConvention.Cdecl)]
         public static extern uint webkit_navigation_action_get_mouse_button(IntPtr navigation);
 
-        [DllImport("libwebkit2gtk-4.0.so.37", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(Library.Webkit, CallingConvention = CallingConvention.Cdecl)]
         public static extern uint webkit_navigation_action_get_modifiers(IntPtr navigation);
 
-        [DllImport("libwebkit2gtk-4.0.so.37", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(Library.Webkit, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr webkit_navigation_action_get_request(IntPtr navigation);
 
         /// <summary>
         /// The result is read as a single byte.
         /// </summary>
-        [DllImport("libwebkit2gtk-4.0.so.37", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(Library.Webkit, CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool webkit_navigation_action_is_user_gesture(IntPtr navigation);
 
-        [DllImport("libwebkit2gtk-4.0.so.37", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(Library.Webkit, CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool webkit_navigation_action_is_redirect(IntPtr navigation);
     }
