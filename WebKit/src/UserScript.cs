@@ -11,9 +11,7 @@ namespace WebKit {
 	public class UserScript : GLib.Opaque {
 		public static new GLib.GType GType { 
 			get {
-				var raw_ret = webkit_user_script_get_type();
-				var ret = new GLib.GType(raw_ret);
-				return ret;
+				return new GLib.GType(webkit_user_script_get_type ());
 			} 
 		}
 		[UnmanagedFunctionPointer (CallingConvention.Cdecl)]

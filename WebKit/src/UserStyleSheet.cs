@@ -94,9 +94,7 @@ namespace WebKit {
 
 		public static new GLib.GType GType { 
 			get {
-				var raw_ret = webkit_user_style_sheet_get_type();
-				GLib.GType ret = new GLib.GType (raw_ret);
-				return ret;
+				return new GLib.GType(webkit_user_style_sheet_get_type ());
 			} 
 		}
 
